@@ -2,9 +2,9 @@ using System;
 using System.ComponentModel;
 using System.Net;
 using System.Threading;
-using Zentevik.PSP.SpeechExec.Common.Utility;
-using Zentevik.PSP.SpeechExec.Core;
-using Zentevik.PSP.SpeechExec.Trace;
+using Zentevik.GALNENIA.SpeechExec.Common.Utility;
+using Zentevik.GALNENIA.SpeechExec.Core;
+using Zentevik.GALNENIA.SpeechExec.Trace;
 using System.IO;
 
 namespace SpExec.WebDrive.Client.Advert

@@ -1,7 +1,7 @@
-using Zentevik.PSP.SpeechExec.Common.SystemSettings;
-using Zentevik.PSP.SpeechExec.Core;
-using Zentevik.PSP.SpeechExec.Core.Threading;
-using Zentevik.PSP.SpeechExec.Trace;
+using Zentevik.GALNENIA.SpeechExec.Common.SystemSettings;
+using Zentevik.GALNENIA.SpeechExec.Core;
+using Zentevik.GALNENIA.SpeechExec.Core.Threading;
+using Zentevik.GALNENIA.SpeechExec.Trace;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,7 +11,7 @@ using Microsoft.Win32;
 using System.Collections.Concurrent;
 using System.Threading.Tasks;
 using SpExec.Common.Environment;
-using Zentevik.PSP.SpeechExec.Common.Utility;
+using Zentevik.GALNENIA.SpeechExec.Common.Utility;
 
 namespace SpExec.WebDrive.Client.Advert
 {

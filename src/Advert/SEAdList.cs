@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
-using Zentevik.PSP.SpeechExec.Core;
-using Zentevik.PSP.SpeechExec.Core.Extensions;
-using Zentevik.PSP.SpeechExec.Common.Utility;
-using Zentevik.PSP.SpeechExec.Trace;
+using Zentevik.GALNENIA.SpeechExec.Core;
+using Zentevik.GALNENIA.SpeechExec.Core.Extensions;
+using Zentevik.GALNENIA.SpeechExec.Common.Utility;
+using Zentevik.GALNENIA.SpeechExec.Trace;
 
 namespace SpExec.WebDrive.Client.Advert
 {

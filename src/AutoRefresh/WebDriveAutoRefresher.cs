@@ -1,8 +1,8 @@
 using System;
 using System.Windows.Forms;
-using Zentevik.PSP.SpeechExec.Core;
+using Zentevik.GALNENIA.SpeechExec.Core;
 using SpExec.WebDrive.Client.Interfaces;
-using Zentevik.PSP.SpeechExec.Trace;
+using Zentevik.GALNENIA.SpeechExec.Trace;
 
 namespace SpExec.WebDrive.Client.AutoRefresh
 {
@@ -110,7 +110,7 @@ namespace SpExec.WebDrive.Client.AutoRefresh
 					//This ensures we wait the entire refresh period even if we were mid period when we stopped the periodic refresh
 					if (_previousRefreshSuppressedByClientState && !_refresherConfiguration.IsPlayerOrCorrectionWindowOpen)
 					{
-						_totalTickInterval = _refresherConfiguration.RefreshPeriod;
+						_totalTickInterval = 0;
 						_previousRefreshSuppressedByClientState = false;
 					}
 

@@ -1,6 +1,6 @@
-using Zentevik.PSP.SpeechExec.Common.Utility;
-using Zentevik.PSP.SpeechExec.Core;
-using Zentevik.PSP.SpeechExec.Core.Extensions;
+using Zentevik.GALNENIA.SpeechExec.Common.Utility;
+using Zentevik.GALNENIA.SpeechExec.Core;
+using Zentevik.GALNENIA.SpeechExec.Core.Extensions;
 using SpExec.WebDrive.Client.Exceptions;
 using SpExec.WebDrive.Client.Interfaces;
 using SpExec.WebDrive.Client.Properties;
@@ -8,7 +8,7 @@ using SpExec.WebDrive.Client.ViewModels;
 using System;
 using System.IO;
 using System.Linq;
-using Zentevik.PSP.SpeechExec.Trace;
+using Zentevik.GALNENIA.SpeechExec.Trace;
 
 namespace SpExec.WebDrive.Client.BackupWebDriveFolder
 {

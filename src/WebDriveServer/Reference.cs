@@ -268,4 +268,91 @@ namespace SpExec.WebDrive.Client.WebDriveServer {
     [System.Runtime.Serialization.DataContractAttribute(Name="UploadToken", Namespace="http://schemas.datacontract.org/2004/07/SpExec.WebDrive.WebRole.Service")]
     public partial class UploadToken : SpExec.WebDrive.Client.WebDriveServer.FileTransferTokenBase {
     }
+    
+    [System.SerializableAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+    [System.Runtime.Serialization.DataContractAttribute(Name="FileTransferTokenBase", Namespace="http://schemas.datacontract.org/2004/07/SpExec.WebDrive.WebRole.Service")]
+    [System.Runtime.Serialization.KnownTypeAttribute(typeof(SpExec.WebDrive.Client.WebDriveServer.UploadToken))]
+    public partial class FileTransferTokenBase : object, System.Runtime.Serialization.IExtensibleDataObject {
+        
+        [global::System.ComponentModel.BrowsableAttribute(false)]
+        public System.Runtime.Serialization.ExtensionDataObject ExtensionData { get; set; }
+    }
+    
+    [System.SerializableAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+    [System.Runtime.Serialization.DataContractAttribute(Name="DictationChangedOnServerFault", Namespace="http://schemas.datacontract.org/2004/07/SpExec.WebDrive.WebRole.Service")]
+    public partial class DictationChangedOnServerFault : object, System.Runtime.Serialization.IExtensibleDataObject {
+        
+        [global::System.ComponentModel.BrowsableAttribute(false)]
+        public System.Runtime.Serialization.ExtensionDataObject ExtensionData { get; set; }
+    }
+    
+    [System.SerializableAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+    [System.Runtime.Serialization.DataContractAttribute(Name="MainDocumentNotFoundFault", Namespace="http://schemas.datacontract.org/2004/07/SpExec.WebDrive.WebRole.Service")]
+    public partial class MainDocumentNotFoundFault : object, System.Runtime.Serialization.IExtensibleDataObject {
+        
+        [global::System.ComponentModel.BrowsableAttribute(false)]
+        public System.Runtime.Serialization.ExtensionDataObject ExtensionData { get; set; }
+    }
+    
+    [System.SerializableAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+    [System.Runtime.Serialization.DataContractAttribute(Name="SubscriptionSuspendedFault", Namespace="http://schemas.datacontract.org/2004/07/SpExec.WebDrive.WebRole.Service")]
+    public partial class SubscriptionSuspendedFault : object, System.Runtime.Serialization.IExtensibleDataObject {
+        
+        [global::System.ComponentModel.BrowsableAttribute(false)]
+        public System.Runtime.Serialization.ExtensionDataObject ExtensionData { get; set; }
+    }
+    
+    [System.SerializableAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+    [System.Runtime.Serialization.DataContractAttribute(Name="UserSettingsContext", Namespace="http://schemas.datacontract.org/2004/07/SpExec.WebDrive.WebRole.Service")]
+    public partial class UserSettingsContext : object, System.Runtime.Serialization.IExtensibleDataObject {
+        
+        [global::System.ComponentModel.BrowsableAttribute(false)]
+        public System.Runtime.Serialization.ExtensionDataObject ExtensionData { get; set; }
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public int SubscriptionId { get; set; }
+    }
+    
+    [System.SerializableAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+    [System.Runtime.Serialization.DataContractAttribute(Name="GetChangesResult", Namespace="http://schemas.datacontract.org/2004/07/SpExec.WebDrive.WebRole.Service")]
+    public partial class GetChangesResult : object, System.Runtime.Serialization.IExtensibleDataObject {
+        
+        [global::System.ComponentModel.BrowsableAttribute(false)]
+        public System.Runtime.Serialization.ExtensionDataObject ExtensionData { get; set; }
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public SpExec.WebDrive.Client.WebDriveServer.WebDriveFileInfoWithDictationId[] FilesToDownload { get; set; }
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public SpExec.WebDrive.Client.WebDriveServer.WebDriveFileInfoWithHash[] FilesToDelete { get; set; }
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ServiceModel.ServiceContractAttribute(Namespace="http://schemas.datacontract.org/2004/07/SpExec.WebDrive.WebRole.Service", ConfigurationName="WebDriveServer.IWebDriveService")]
+    public interface IWebDriveService {
+        
+        [System.ServiceModel.OperationContractAttribute()]
+        SpExec.WebDrive.Client.WebDriveServer.UserSettingsContext LogOn(int subscriptionId);
+        
+        [System.ServiceModel.OperationContractAttribute()]
+        SpExec.WebDrive.Client.WebDriveServer.GetChangesResult GetChanges(int subscriptionId, System.Guid webfolderId, System.Nullable<System.Guid> dictationId, SpExec.WebDrive.Client.WebDriveServer.WebDriveFileInfoWithHash[] clientFiles);
+        
+        [System.ServiceModel.OperationContractAttribute()]
+        [System.ServiceModel.FaultContractAttribute(typeof(SpExec.WebDrive.Client.WebDriveServer.DictationChangedOnServerFault))]
+        [System.ServiceModel.FaultContractAttribute(typeof(SpExec.WebDrive.Client.WebDriveServer.MainDocumentNotFoundFault))]
+        [System.ServiceModel.FaultContractAttribute(typeof(SpExec.WebDrive.Client.WebDriveServer.SubscriptionSuspendedFault))]
+        void UploadFile(int subscriptionId, System.Guid webfolderId, System.Guid dictationId, SpExec.WebDrive.Client.WebDriveServer.WebDriveFileClientStatusForUpload fileStatus, byte[] content);
+        
+        [System.ServiceModel.OperationContractAttribute()]
+        byte[] DownloadFile(int subscriptionId, System.Guid webfolderId, SpExec.WebDrive.Client.WebDriveServer.WebDriveFileInfoBase file);
+        
+        [System.ServiceModel.OperationContractAttribute()]
+        void DeleteDictation(int subscriptionId, System.Guid webfolderId, System.Guid dictationId);
+    }
 }
