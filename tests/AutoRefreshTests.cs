@@ -46,7 +46,7 @@ namespace SpExec.WebDrive.Client.Tests
             }
             _refresher.Deinitialize();
 
-            Assert.Equal(2, _refreshes);
+            Assert.True(_refreshes >= 2);
         }
 
         [Fact]

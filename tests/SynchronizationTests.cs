@@ -128,7 +128,7 @@ namespace SpExec.WebDrive.Client.Tests
             UploadFromOtherClient(dictationId, "d1.dss", "new audio");
             UploadFromOtherClient(dictationId, "d1.xml", "<Dictation><State>Archived</State></Dictation>");
             UploadFromOtherClient(dictationId, "d1.doc", null);
-            File.WriteAllText(xmlPath, "<Dictation><State>Pending</State></Dictation>");
+            File.WriteAllText(xmlPath, "<Dictation><State>Pre_EditingSigning</State></Dictation>");
             RecordDictation(xmlPath);
             CacheItemInfo[] records = _localCacheHelper.GetCacheItemsOfDictation(dictationId).Select(c => (CacheItemInfo)c.CacheItemInfoWithHash).ToArray();
 
@@ -137,7 +137,7 @@ namespace SpExec.WebDrive.Client.Tests
             Assert.Equal(new[] { "d1.doc", "d1.xml" }, handled.OrderBy(n => n));
             Assert.Equal("audio", File.ReadAllText(Path.Combine(WebfolderPath, "d1.dss")));
             Assert.False(File.Exists(Path.Combine(WebfolderPath, "d1.doc")));
-            Assert.Contains("Pending", File.ReadAllText(xmlPath));
+            Assert.Contains("Pre_EditingSigning", File.ReadAllText(xmlPath));
 
             Assert.Contains("d1.dss", _synchronizationHelper.SynchronizeDictationFromServer(records, View));
             Assert.Equal("new audio", File.ReadAllText(Path.Combine(WebfolderPath, "d1.dss")));

@@ -46,7 +46,8 @@ namespace SpExec.WebDrive.Client.Tests
     /// </summary>
     public abstract class WebDriveTestBase : IDisposable
     {
-        internal readonly TestView View = new TestView { SubscriptionId = new Random().Next(1000, int.MaxValue) };
+        private static readonly Random SubscriptionIds = new Random();
+        internal readonly TestView View = new TestView { SubscriptionId = SubscriptionIds.Next(1000, int.MaxValue) };
         protected readonly WebDriveService Server = new WebDriveService();
         protected readonly Guid WebfolderId = Guid.NewGuid();
         protected readonly string WebfolderPath;

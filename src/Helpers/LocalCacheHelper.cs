@@ -36,6 +36,8 @@ namespace SpExec.WebDrive.Client.Helpers
         /// </summary>
         public virtual Guid GetWebfolderIdForDictation(CacheItemChangeInfo[] dictationCacheItems)
         {
+            Trace.LogEnter(nameof(LocalCacheHelper), nameof(GetWebfolderIdForDictation));
+
             return GetWebfolderIdForDictation(dictationCacheItems.Select(c => c.CacheItemInfoWithHash).ToArray());
         }
 

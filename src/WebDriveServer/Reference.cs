@@ -313,9 +313,6 @@ namespace SpExec.WebDrive.Client.WebDriveServer {
         
         [global::System.ComponentModel.BrowsableAttribute(false)]
         public System.Runtime.Serialization.ExtensionDataObject ExtensionData { get; set; }
-        
-        [System.Runtime.Serialization.DataMemberAttribute()]
-        public int SubscriptionId { get; set; }
     }
     
     [System.SerializableAttribute()]

@@ -66,6 +66,7 @@ namespace Zentevik.GALNENIA.SpeechExec.Core.Threading
                     webClient.CancelAsync();
                 }
             }
+            File.Delete(filePath);
             throw new TimeoutException("The download timed out twice: " + _url);
         }
     }

@@ -8,9 +8,8 @@ namespace Zentevik.GALNENIA.SpeechExec.DictController
 {
     public enum enDictationState
     {
-        Pending,
-        InProgress,
         Finished,
+        InProgress,
         Pre_EditingSigning,
         SentForTranscriptionService,
         SentForSpeechLiveSR,

@@ -30,7 +30,7 @@ namespace SpExec.WebDrive.WebRole.Service
 
         public UserSettingsContext LogOn(int subscriptionId)
         {
-            return new UserSettingsContext { SubscriptionId = subscriptionId };
+            return new UserSettingsContext();
         }
 
         /// <summary>
