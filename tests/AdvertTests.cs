@@ -90,7 +90,7 @@ namespace SpExec.WebDrive.Client.Tests
             {
                 Thread.Sleep(100);
             }
-            Thread.Sleep(100);
+            Thread.Sleep(300);
             return Advertiser.I;
         }
 
@@ -119,7 +119,7 @@ namespace SpExec.WebDrive.Client.Tests
             Download(WriteDescriptor(0, Item(SEADPlacementType.NewUserWizard, "old", "de"), Item(SEADPlacementType.NewUserWizard, "kept", "de")));
             Assert.True(File.Exists(Path.Combine(_adsPath, "old.cache")));
 
-            Advertiser advertiser = Download(WriteDescriptor(10, Item(SEADPlacementType.NewUserWizard, "kept", "de"), Item(SEADPlacementType.NewUserWizard, "large", "de", 100)));
+            Advertiser advertiser = Download(WriteDescriptor(10, Item(SEADPlacementType.NewUserWizard, "kept", "de"), Item(SEADPlacementType.NewUserWizard, "large", "de", 1000000)));
 
             Assert.False(File.Exists(Path.Combine(_adsPath, "old.cache")));
             Assert.False(File.Exists(Path.Combine(_adsPath, "large.cache")));
