@@ -110,7 +110,8 @@ namespace SpExec.WebDrive.Client.Tests
 
             advertiser.OpenAdUrl(images[0], SEADPlacementType.NewUserWizard);
             advertiser.OpenAdUrl(null, SEADPlacementType.SpeechLiveChangeUser);
-            Assert.Equal(new[] { "http://ads.example/wizard-de-1", "http://www.discover.example/discover" }, _processHelper.Started);
+            advertiser.OpenAdUrl(new AdImage(images[0].ImagePath, "notepad.exe"), SEADPlacementType.NewUserWizard);
+            Assert.Equal(new[] { "http://ads.example/wizard-de-1", "http://www.discover.example/discover", "http://www.discover.example/discover" }, _processHelper.Started);
         }
 
         [Fact]
@@ -119,7 +120,7 @@ namespace SpExec.WebDrive.Client.Tests
             Download(WriteDescriptor(0, Item(SEADPlacementType.NewUserWizard, "old", "de"), Item(SEADPlacementType.NewUserWizard, "kept", "de")));
             Assert.True(File.Exists(Path.Combine(_adsPath, "old.cache")));
 
-            Advertiser advertiser = Download(WriteDescriptor(10, Item(SEADPlacementType.NewUserWizard, "kept", "de"), Item(SEADPlacementType.NewUserWizard, "large", "de", 1000000)));
+            Advertiser advertiser = Download(WriteDescriptor(10, Item(SEADPlacementType.NewUserWizard, "kept", "de"), Item(SEADPlacementType.NewUserWizard, "large", "de", 100)));
 
             Assert.False(File.Exists(Path.Combine(_adsPath, "old.cache")));
             Assert.False(File.Exists(Path.Combine(_adsPath, "large.cache")));

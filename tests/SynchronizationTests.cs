@@ -100,6 +100,14 @@ namespace SpExec.WebDrive.Client.Tests
             Assert.All(_localCacheHelper.GetCacheItemsOfDictation(dictationId), c => Assert.Null(c.Operation));
         }
 
+        private class NoChangesController : FileTransferController
+        {
+            public override GetChangesResult GetChangesForDictation(Guid webfolderId, CacheItemInfo[] dictationCacheItems, Interfaces.IWebDriveViewBase webDriveViewBase)
+            {
+                return null;
+            }
+        }
+
         [Fact]
         public void CheckIfDictationAlreadySynchronized_TrueAfterInterruptedFinalizing()
         {
@@ -108,6 +116,12 @@ namespace SpExec.WebDrive.Client.Tests
             Assert.False(_synchronizationHelper.CheckIfDictationAlreadySynchronized(_localCacheHelper.GetCacheItemsOfDictation(dictationId), cacheItems, WebfolderId, View));
 
             _localCacheHelper.SetBeginUploadStartedOfDictation(cacheItems);
+            // A server that answers no changes leaves the dictation not synchronized.
+            ObjectFactory.RegisterInstance<FileTransferController>(new NoChangesController());
+            Exception noChangesException = Record.Exception(() => Assert.False(_synchronizationHelper.CheckIfDictationAlreadySynchronized(_localCacheHelper.GetCacheItemsOfDictation(dictationId), cacheItems, WebfolderId, View)));
+            ObjectFactory.RegisterInstance<FileTransferController>(null);
+            Assert.Null(noChangesException);
+
             new FileTransferController().UploadDictation(dictationId, WebfolderId, WebfolderPath, _localCacheHelper.GetCacheItemsOfDictation(dictationId), View, false);
             Assert.True(_synchronizationHelper.CheckIfDictationAlreadySynchronized(_localCacheHelper.GetCacheItemsOfDictation(dictationId), cacheItems, WebfolderId, View));
 

@@ -71,6 +71,7 @@ namespace SpExec.WebDrive.Client.Advert
 			webClient.DownloadFileCompleted -= webClient_DownloadFileCompleted;
 
 			webClient.Dispose();
+			downloadFinished.Dispose();
 		}
 
 		/// <summary>
@@ -108,7 +109,9 @@ namespace SpExec.WebDrive.Client.Advert
 
 		private void webClient_DownloadFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
 		{
-			downloadSucceeded = (e.Error == null && !e.Cancelled);
+			//A download may finish before the cancel for an oversized file takes effect
+			downloadSucceeded = (e.Error == null && !e.Cancelled
+				&& (maxDownloadSize <= 0 || new FileInfo(localAdItemCache).Length <= maxDownloadSize));
 
 			if (!downloadSucceeded)
 			{

@@ -222,8 +222,11 @@ namespace SpExec.WebDrive.Client.Advert
 			Trace.LogEnter(nameof(Advertiser), nameof(OpenAdUrl), "placement = {0}", placement);
 
 			string url = null;
+			Uri adUri;
 
-			if (adImage != null && !string.IsNullOrEmpty(adImage.Url))
+			// Only a web page is opened; any other link of the ad opens the placement's default page
+			if (adImage != null && Uri.TryCreate(adImage.Url, UriKind.Absolute, out adUri)
+				&& (adUri.Scheme == Uri.UriSchemeHttp || adUri.Scheme == Uri.UriSchemeHttps))
 			{
 				url = adImage.Url;
 			}

@@ -43,7 +43,11 @@ namespace SpExec.WebDrive.Client.Advert
 				// Filter by app role and version
 				foreach (var filteredAd in Items.Where(x => x.AppType == appType && x.AppVersion == version))
 				{
-					result[filteredAd.PlacementType] = filteredAd.FilterItemsByLanguage(language) ?? filteredAd.FilterItemsByLanguage("en");
+					SEAdItem[] filteredItems = filteredAd.FilterItemsByLanguage(language) ?? filteredAd.FilterItemsByLanguage("en");
+					if (filteredItems != null)
+					{
+						result[filteredAd.PlacementType] = filteredItems;
+					}
 				}
 
 				foreach (SEADPlacementType placement in Enum.GetValues(typeof(SEADPlacementType)))

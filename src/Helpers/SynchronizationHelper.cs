@@ -69,13 +69,13 @@ namespace SpExec.WebDrive.Client.Helpers
                 webDriveViewBase.UpdateProgressPercent(progress);
             };
 
-            fileTransferController.TextAndPercentTransferProgress += fileTransferController_TextAndPercentTransferProgress;
             // When the dictation is judged corrupt, nothing is deleted or downloaded and an empty
             // array is returned.
             if (ObjectFactory.GetInstance<WebDriveUtility>().IsDictationCorrupt(filesToDownload, filesToDelete))
             {
                 return new string[0];
             }
+            fileTransferController.TextAndPercentTransferProgress += fileTransferController_TextAndPercentTransferProgress;
             try
             {
                 // Determine local path of the local webfolder.
@@ -396,15 +396,15 @@ namespace SpExec.WebDrive.Client.Helpers
 
         /// <summary>
         /// True only when every pending item has an upload start recorded and the server reports
-        /// empty download and delete lists for the relevant items. Null lists count as not
-        /// synchronized. If any item never started uploading, the server is not asked.
+        /// empty download and delete lists for the relevant items. A null result or null lists count
+        /// as not synchronized. If any item never started uploading, the server is not asked.
         /// </summary>
         public virtual bool CheckIfDictationAlreadySynchronized(CacheItemChangeInfo[] pendingDictation, CacheItemInfoWithHash[] relevantCacheItems, Guid dictationWebfolderId, IWebDriveViewBase webDriveViewBase)
         {
             if (pendingDictation.All(p => p.BeginUploadStarted != null))
             {
                 var dictationChanges = ObjectFactory.GetInstance<FileTransferController>().GetChangesForDictation(dictationWebfolderId, relevantCacheItems, webDriveViewBase);
-                if (dictationChanges.FilesToDownload != null && dictationChanges.FilesToDownload.Length == 0 && dictationChanges.FilesToDelete != null && dictationChanges.FilesToDelete.Length == 0)
+                if (dictationChanges != null && dictationChanges.FilesToDownload != null && dictationChanges.FilesToDownload.Length == 0 && dictationChanges.FilesToDelete != null && dictationChanges.FilesToDelete.Length == 0)
                 {
                     return true;
                 }
