@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Zentevik.GALNENIA.SpeechExec.Common.Utility;
 using Zentevik.GALNENIA.SpeechExec.Core;
 using Zentevik.GALNENIA.SpeechExec.DictController;
 using SpExec.WebDrive.Client.Exceptions;
@@ -68,7 +69,7 @@ namespace SpExec.WebDrive.Client.Controllers
             string dictationName = Path.GetFileNameWithoutExtension(dictationProperty.FilePath);
             LocalCacheHelper localCacheHelper = ObjectFactory.GetInstance<LocalCacheHelper>();
 
-            return Directory.GetFiles(Path.GetDirectoryName(dictationProperty.FilePath))
+            return ObjectFactory.GetInstance<IOOperation>().GetFiles(Path.GetDirectoryName(dictationProperty.FilePath), "*")
                 .Where(filePath => string.Equals(Path.GetFileNameWithoutExtension(filePath), dictationName, StringComparison.OrdinalIgnoreCase))
                 .Select(filePath => new CacheItemInfoWithHash(dictationId, Path.GetFileName(filePath), dictationCacheItem.Hierarchy,
                     dictationCacheItem.WebfolderId, dictationCacheItem.SubscriptionId, localCacheHelper.ComputeFileHash(filePath)))

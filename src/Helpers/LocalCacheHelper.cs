@@ -234,7 +234,7 @@ namespace SpExec.WebDrive.Client.Helpers
             }
 
             string audioFilePath = Path.Combine(Path.GetDirectoryName(dictationFilePath), audioCacheItem.Name);
-            return File.Exists(audioFilePath) && IsSameHash(ComputeFileHash(audioFilePath), audioCacheItem.Hash);
+            return ObjectFactory.GetInstance<IOOperation>().FileExists(audioFilePath) && IsSameHash(ComputeFileHash(audioFilePath), audioCacheItem.Hash);
         }
 
         #endregion

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
+using Zentevik.GALNENIA.SpeechExec.Common.Utility;
 using Zentevik.GALNENIA.SpeechExec.Core;
 using SpExec.WebDrive.Client;
 using SpExec.WebDrive.LocalCache.Interfaces;
@@ -46,8 +47,9 @@ namespace SpExec.WebDrive.LocalCache.Repositories
             {
                 List<CacheItemChangeInfo> cacheItems = Load();
                 update(cacheItems);
-                Directory.CreateDirectory(Path.GetDirectoryName(_cacheFilePath));
-                using (var stream = new FileStream(_cacheFilePath, FileMode.Create, FileAccess.Write, FileShare.None))
+                IOOperation ioOperation = ObjectFactory.GetInstance<IOOperation>();
+                ioOperation.CreateDirectory(Path.GetDirectoryName(_cacheFilePath));
+                using (var stream = ioOperation.OpenFile(_cacheFilePath, FileMode.Create, FileAccess.Write, FileShare.None))
                 {
                     _serializer.Serialize(stream, cacheItems);
                 }
@@ -99,11 +101,12 @@ namespace SpExec.WebDrive.LocalCache.Repositories
 
         private List<CacheItemChangeInfo> Load()
         {
-            if (!File.Exists(_cacheFilePath))
+            IOOperation ioOperation = ObjectFactory.GetInstance<IOOperation>();
+            if (!ioOperation.FileExists(_cacheFilePath))
             {
                 return new List<CacheItemChangeInfo>();
             }
-            using (var stream = new FileStream(_cacheFilePath, FileMode.Open, FileAccess.Read, FileShare.Read))
+            using (var stream = ioOperation.OpenFile(_cacheFilePath, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 return (List<CacheItemChangeInfo>)_serializer.Deserialize(stream);
             }
