@@ -107,7 +107,7 @@ namespace SpExec.WebDrive.Client.Advert
 			}
 		}
 
-		private void webClient_DownloadFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
+		private void webClient_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
 		{
 			//A download may finish before the cancel for an oversized file takes effect
 			downloadSucceeded = (e.Error == null && !e.Cancelled

@@ -83,7 +83,7 @@ namespace SpExec.WebDrive.Client.Helpers
                 var localPath = ObjectFactory.GetInstance<WebDriveUtility>().GetLocalPathForWebfolderId(subscriptionId, webfolderId);
                 // Collects the name of every file handled in this run, including deleted ones,
                 // with each name added once.
-                var filesDownloaded = new System.Collections.Generic.List<string>();
+                var filesDownloaded = new List<string>();
 
                 // Iterate through list of files that need to be deleted.
                 if (filesToDelete != null)

@@ -130,7 +130,7 @@ namespace SpExec.WebDrive.Client.ViewModels.MultipleDictationOperations
             try
             {
                 this._inprogressDictations.Clear();
-                this.EditDictationPropertiesView.UpdateProgressText(Properties.Resources.ConnectingToWebDrive);
+                this.EditDictationPropertiesView.UpdateProgressText(Resources.ConnectingToWebDrive);
                 MainController mainController = ObjectFactory.GetInstance<MainController>();
                 // The result is ignored. Each dictation chooses its branch from
                 // ConnectionManager.IsOffline, which is checked inside the loop.
@@ -300,7 +300,7 @@ namespace SpExec.WebDrive.Client.ViewModels.MultipleDictationOperations
 
             try
             {
-                this.EditDictationPropertiesView.UpdateProgressText(Properties.Resources.ConnectingToWebDrive);
+                this.EditDictationPropertiesView.UpdateProgressText(Resources.ConnectingToWebDrive);
 
                 MainController mainController = ObjectFactory.GetInstance<MainController>();
                 mainController.TryGoOnline(this.EditDictationPropertiesView, ErrorHandlingType.ShowOnlyConnectionErrors, true);
