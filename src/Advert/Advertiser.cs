@@ -304,7 +304,7 @@ namespace SpExec.WebDrive.Client.Advert
 				}
 			}
 
-			IOOperation _ioOperation = ObjectFactory.GetInstance<IOOperation>();
+			IOOperation ioOperation = ObjectFactory.GetInstance<IOOperation>();
 
 			if (newAds.Count > 0)
 			{
@@ -325,7 +325,7 @@ namespace SpExec.WebDrive.Client.Advert
 								continue;
 							}
 
-							if (adsToDelete.Remove(item.Id) && _ioOperation.FileExists(localAdItemPath))
+							if (adsToDelete.Remove(item.Id) && ioOperation.FileExists(localAdItemPath))
 							{
 								download = false; // Ad image exists in local cache, there is no need to download it again
 
@@ -347,7 +347,7 @@ namespace SpExec.WebDrive.Client.Advert
 			// Now delete all files that was not removed or downloaded
 			foreach (string toBeDeletedAd in adsToDelete.Values)
 			{
-				_ioOperation.DeleteFile(toBeDeletedAd, false);
+				ioOperation.DeleteFile(toBeDeletedAd, false);
 			}
 		}
 

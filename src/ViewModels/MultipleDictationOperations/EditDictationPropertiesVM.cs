@@ -280,9 +280,9 @@ namespace SpExec.WebDrive.Client.ViewModels.MultipleDictationOperations
                 if (this._inprogressDictations.Count > 0 || lockedDictations.Count > 0)
                     EditDictationPropertiesView.OpenedDictations = _inprogressDictations.Keys.Union(lockedDictations).ToArray();
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                this.EditDictationPropertiesView.HandleExceptions(ex1);
+                this.EditDictationPropertiesView.HandleExceptions(ex);
                 return false;
             }
 
