@@ -223,7 +223,7 @@ namespace SpExec.WebDrive.Client.Helpers
         /// <param name="webDriveViewBase">The webdrive view containing progress bar etc...</param>
         public virtual void SynchronizeFromClient(IWebDriveViewBase webDriveViewBase)
         {
-            Trace.LogEnter(nameof(SynchronizationHelper), "SynchronizeDictationFromClient");
+            Trace.LogEnter(nameof(SynchronizationHelper), nameof(SynchronizeFromClient));
 
             var pendingDictationCacheItemsList = ObjectFactory.GetInstance<ILocalCacheRepository, LocalCacheRepository>().GetPendingDictationCacheItemsNotInUploadQueue(webDriveViewBase.SubscriptionId, webDriveViewBase.ExcludeBackgroundProcessedItems, webDriveViewBase.IsSRQueueRunning);
             // A null list means nothing is pending.
